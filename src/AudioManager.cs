@@ -38,6 +38,7 @@ public class AudioManager : MonoBehaviour {
 		}
 
 		loadResources ();
+		CheckMusic ();
 	}
 
 	public void loadResources()

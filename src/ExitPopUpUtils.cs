@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
@@ -78,8 +79,15 @@ public class ExitPopUpUtils : MonoBehaviour
         }
 
         Application.OpenURL("market://details?id=" + Application.identifier);
-        // Starts a coroutine by name; a method called ExitCoroutine has to exist on this component
-        // or nothing runs.
         StartCoroutine ("ExitCoroutine");   
+    }
+
+    /// <summary>
+    /// Leaves the app once the market page has been opened.
+    /// </summary>
+    private IEnumerator ExitCoroutine()
+    {
+        yield return null;
+        ExipApp();
     }
 }

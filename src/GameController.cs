@@ -583,6 +583,7 @@ public class GameController : MonoBehaviour
         if (!showTimer)
         {
             DataManager.Instance.HasData = false;
+            DataManager.Instance.InvalidateData();
             uiController.UpdateTopScore();
         }
     }
