@@ -81,6 +81,67 @@ sealed class Program : AssemblyLoadContext
 	/// <summary>The screen as show prints it.</summary>
 	public Screen Show() { return new Screen(Run("show")); }
 
+	/// <summary>
+	/// A game saved through the game's DataManager, then launched: the board as 8 rows, the top row
+	/// first (R G B Y a colour, lower case with a coin, '.' empty), and the three pieces as
+	/// "pattern:colours" (X the clear item; "" a placed one).
+	/// </summary>
+	public static Program Saved(string[] board, string[] pieces, float score = 0, bool continued = false)
+	{
+		Program program = new Program().Prepare();
+		program.Static("DataManager", "HasSeenTutorial", true);
+		if (continued) {
+			program.Static("DataManager", "ContinuedIndex", 1);
+			program.Static("UnityEngine.PlayerPrefs", "Save");
+		}
+		dynamic data = program.Static("DataManager", "Instance");
+		for (int i = 0; i < 8; i++) {
+			for (int j = 0; j < 8; j++) {
+				char c = board[7 - i][j];
+				dynamic square = data.PlayerBoard[i, j];
+				square.Completed = c != '.';
+				square.CurrentColorIndex = "RGBY".IndexOf(char.ToUpper(c));
+				square.Credits = char.IsLower(c) ? 1 : 0;
+			}
+		}
+		Array shapes = Array.CreateInstance(program.Type("ResultShape"), 3);
+		for (int k = 0; k < 3; k++) {
+			if (pieces[k] == "")
+				continue;
+			string colours = pieces[k].Substring(2);
+			Array items = Array.CreateInstance(program.Type("ResultItem"), colours.Length);
+			for (int m = 0; m < colours.Length; m++)
+				items.SetValue(Activator.CreateInstance(program.Type("ResultItem"), "RGBYX".IndexOf(colours[m])), m);
+			shapes.SetValue(Activator.CreateInstance(program.Type("ResultShape"), items, pieces[k][0] - '0'), k);
+		}
+		data.CurrentResultsIndexes = (dynamic)shapes;
+		data.CurrentScore = score;
+		data.HasData = true;
+		data.InvalidateData();
+		return Launch(true, program.Data);
+	}
+
+	public static readonly string[] EmptyBoard = { "........", "........", "........", "........", "........", "........", "........", "........" };
+
+	/// <summary>Full but for the bottom left square, with no 2×2 block of one colour.</summary>
+	public static readonly string[] FullBoard = { "RGRGRGRG", "BYBYBYBY", "RGRGRGRG", "BYBYBYBY", "RGRGRGRG", "BYBYBYBY", "RGRGRGRG", ".YBYBYBY" };
+
+	static readonly int[] slotColumns = { 3, 9, 16 };
+
+	/// <summary>
+	/// Drags the slot's piece so that it lands with its lowest, leftmost cell on the board square:
+	/// 's' a single square, 'h' a horizontal piece, 'v' a vertical one. A held piece floats above
+	/// the finger.
+	/// </summary>
+	public string Drop(int slot, char shape, int row, int col)
+	{
+		int c = shape == 'h' ? 2 * col + 3 : 2 * col + 2;
+		int r = shape == 'v' ? 26 - 2 * row : 27 - 2 * row;
+		return Run($"drag {slotColumns[slot]} 28 {c} {r}");
+	}
+
+	public string Tap(int slot) { return Run($"tap {slotColumns[slot]} 28"); }
+
 	/// <summary>The same data folder, started again.</summary>
 	public Program Relaunch(bool seenTutorial = true)
 	{
@@ -117,6 +178,34 @@ sealed class Screen
 	}
 
 	public char At(int col, int row) { return Rows[row][col]; }
+
+	/// <summary>The board square's lower left character.</summary>
+	public char Square(int row, int col) { return Rows[23 - 2 * row][2 * col + 2]; }
+
+	/// <summary>The slot's piece: 'v' a vertical one, 'p' another, ' ' none.</summary>
+	public char Shape(int slot)
+	{
+		int from = new[] { 0, 7, 13 }[slot], to = new[] { 6, 12, 19 }[slot];
+		List<int> cols = new List<int>(), rows = new List<int>();
+		for (int r = 25; r < 33; r++) {
+			for (int c = from; c <= to; c++) {
+				if (char.IsLetter(Rows[r][c]) && Rows[r][c] != 'h') {
+					cols.Add(c);
+					rows.Add(r);
+				}
+			}
+		}
+		if (cols.Count == 0)
+			return ' ';
+		return rows.Max() - rows.Min() >= 2 ? 'v' : 'p';
+	}
+
+	/// <summary>The slot's piece's letters, top row first.</summary>
+	public string Letters(int slot)
+	{
+		int from = new[] { 0, 7, 13 }[slot], to = new[] { 6, 12, 19 }[slot];
+		return string.Concat(Rows.Skip(25).Take(8).Select(r => r.Substring(from, to - from + 1).Trim()));
+	}
 
 	/// <summary>How often the character shows in the board's part of the picture.</summary>
 	public int Count(char c) { return Rows.Take(25).Sum(r => r.Count(x => x == c)); }

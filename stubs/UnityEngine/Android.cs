@@ -28,12 +28,14 @@ namespace UnityEngine
 		public AndroidJavaObject(string className, params object[] args)
 		{
 			this.className = className;
+			if (this is AndroidJavaClass)
+				return;
 			if (className == "java.io.File" || className == "android.net.Uri")
 				value = (string)args[0];
 			else if (className == "android.content.Intent" && args.Length == 2) {
 				action = (string)args[0];
 				data = (AndroidJavaObject)args[1];
-			} else if (className != "android.content.Intent" && className != "android.app.Activity" && !(this is AndroidJavaClass))
+			} else if (className != "android.content.Intent" && className != "android.app.Activity")
 				throw NotFound("<init>");
 		}
 
