@@ -39,7 +39,7 @@ sealed class Program : AssemblyLoadContext
 	public dynamic Static(string type, string member, params object[] args)
 	{
 		Type t = Type(type);
-		const BindingFlags any = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+		const BindingFlags any = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
 		PropertyInfo p = t.GetProperty(member, any);
 		if (p != null && args.Length == 0)
 			return p.GetValue(null);
@@ -174,7 +174,7 @@ sealed class Screen
 
 	static string[] List(string line)
 	{
-		return line.Substring(line.IndexOf(':') + 1).Split(", ", StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToArray();
+		return line.Substring(line.IndexOf(':') + 1).Split(", ", StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToArray();
 	}
 
 	public char At(int col, int row) { return Rows[row][col]; }
