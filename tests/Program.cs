@@ -50,6 +50,14 @@ sealed class Program : AssemblyLoadContext
 		return t.GetMethod(member, any, args.Select(a => a.GetType()).ToArray()).Invoke(null, args);
 	}
 
+	public dynamic New(string type, params object[] args) { return Activator.CreateInstance(Type(type), args); }
+
+	public void Frames(int count)
+	{
+		for (int i = 0; i < count; i++)
+			Static("UnityEngine.PlayerLoop", "Frame");
+	}
+
 	/// <summary>The example's Game over this data folder, before its scene loads.</summary>
 	public Program Prepare(int seed = 1, int width = 1080, int height = 1920)
 	{
