@@ -35,6 +35,15 @@ public class PlayTests
 		Assert.Equal('v', screen.Shape(0));
 		Assert.StartsWith("R", screen.Letters(0));
 		Assert.EndsWith("G", screen.Letters(0));
+		int cells = 0;
+		foreach (dynamic square in program.Static("UnityEngine.Object", "FindObjectsOfType", program.Type("SquareSymbol"))) {
+			if (square.transform.parent.name == "Rotating0") {
+				Assert.Equal(270f, (float)square.transform.parent.eulerAngles.z, 2);
+				Assert.Equal(0, System.Math.IEEERemainder((float)square.IconObject.transform.eulerAngles.z, 360), 2);
+				cells++;
+			}
+		}
+		Assert.Equal(2, cells);
 
 		program.Drop(0, 'v', 3, 5);
 		screen = program.Show();
@@ -70,6 +79,18 @@ public class PlayTests
 		screen = program.Show();
 		Assert.Equal("1", screen.Texts["Credits"]);
 		Assert.Equal('.', screen.Square(1, 0));
+	}
+
+	[Fact]
+	public void FromTimeToTimeAFilledSquareShowsACoin()
+	{
+		Program program = Program.Launch(seed: 5);
+		program.Run("click Play");
+
+		string played = program.PlayOn(40);
+
+		Assert.InRange(program.Show().Count('$'), 1, 8 * 4);
+		Assert.DoesNotContain("error:", played);
 	}
 
 	[Fact]

@@ -148,6 +148,25 @@ sealed class Program : AssemblyLoadContext
 		return Run($"drag {slotColumns[slot]} 28 {c} {r}");
 	}
 
+	/// <summary>Drops pieces where they fit, as a player would, until the game ends or the count is reached.</summary>
+	public string PlayOn(int drops)
+	{
+		string output = "";
+		for (int n = 0; n < drops; n++) {
+			Screen screen = Show();
+			int slot = Array.FindIndex(new[] { 0, 1, 2 }, s => screen.Shape(s) != ' ');
+			if (screen.Panels.Contains("GameOver") || slot < 0)
+				break;
+			bool vertical = screen.Shape(slot) == 'v';
+			int k = Enumerable.Range(0, 64).FirstOrDefault(i => i / 8 < 8 - (vertical ? 1 : 0) && i % 8 < 8 - (vertical ? 0 : 1)
+				&& screen.Square(i / 8, i % 8) == '.' && screen.Square(i / 8 + (vertical ? 1 : 0), i % 8 + (vertical ? 0 : 1)) == '.', -1);
+			if (k < 0)
+				break;
+			output += Drop(slot, vertical ? 'v' : 'h', k / 8, k % 8);
+		}
+		return output;
+	}
+
 	public string Tap(int slot) { return Run($"tap {slotColumns[slot]} 28"); }
 
 	/// <summary>The same data folder, started again.</summary>

@@ -21,67 +21,62 @@ namespace GoogleMobileAds.Api
 		public double Amount { get; set; }
 	}
 
-	public class RewardBasedVideoAd
+	/// <summary>What both ads do: a load that succeeds, and a show that needs one.</summary>
+	public abstract class StandInAd
+	{
+		bool loaded;
+
+		public event EventHandler<EventArgs> OnAdLoaded;
+		public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+		public event EventHandler<EventArgs> OnAdClosed;
+
+		protected void Load()
+		{
+			loaded = true;
+			if (OnAdLoaded != null)
+				OnAdLoaded(this, EventArgs.Empty);
+		}
+
+		public bool IsLoaded() { return loaded; }
+
+		public void Show()
+		{
+			if (!loaded)
+				return;
+			loaded = false;
+			UnityEngine.Debug.Write("ad: " + Shown());
+			if (OnAdClosed != null)
+				OnAdClosed(this, EventArgs.Empty);
+		}
+
+		/// <summary>While the ad shows; names it for the log.</summary>
+		protected abstract string Shown();
+	}
+
+	public class RewardBasedVideoAd : StandInAd
 	{
 		static RewardBasedVideoAd instance;
-		bool loaded;
 
 		public static RewardBasedVideoAd Instance { get { return instance ?? (instance = new RewardBasedVideoAd()); } }
 
-		public event EventHandler<EventArgs> OnAdLoaded;
-		public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
 		public event EventHandler<Reward> OnAdRewarded;
-		public event EventHandler<EventArgs> OnAdClosed;
 
-		public void LoadAd(AdRequest request, string adUnitId)
+		public void LoadAd(AdRequest request, string adUnitId) { Load(); }
+
+		protected override string Shown()
 		{
-			loaded = true;
-			if (OnAdLoaded != null)
-				OnAdLoaded(this, EventArgs.Empty);
-		}
-
-		public bool IsLoaded() { return loaded; }
-
-		public void Show()
-		{
-			if (!loaded)
-				return;
-			loaded = false;
-			UnityEngine.Debug.Write("ad: rewarded video");
 			if (OnAdRewarded != null)
 				OnAdRewarded(this, new Reward { Type = "reward", Amount = 1 });
-			if (OnAdClosed != null)
-				OnAdClosed(this, EventArgs.Empty);
+			return "rewarded video";
 		}
 	}
 
-	public class InterstitialAd
+	public class InterstitialAd : StandInAd
 	{
-		bool loaded;
-
 		public InterstitialAd(string adUnitId) { }
 
-		public event EventHandler<EventArgs> OnAdLoaded;
-		public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
-		public event EventHandler<EventArgs> OnAdClosed;
+		public void LoadAd(AdRequest request) { Load(); }
 
-		public void LoadAd(AdRequest request)
-		{
-			loaded = true;
-			if (OnAdLoaded != null)
-				OnAdLoaded(this, EventArgs.Empty);
-		}
-
-		public bool IsLoaded() { return loaded; }
-
-		public void Show()
-		{
-			if (!loaded)
-				return;
-			loaded = false;
-			UnityEngine.Debug.Write("ad: interstitial");
-			if (OnAdClosed != null)
-				OnAdClosed(this, EventArgs.Empty);
-		}
+		protected override string Shown() { return "interstitial"; }
 	}
 }
