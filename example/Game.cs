@@ -50,6 +50,8 @@ namespace FourBlocks.Example
 				return "";
 			string output = "";
 			int[] n = Numbers (words);
+			if (n == null && Array.IndexOf (new[] { "tap", "down", "move", "drag" }, words [0]) >= 0)
+				return "unknown command: " + line.Trim () + Environment.NewLine;
 			switch (words [0] + "/" + (words.Length - 1)) {
 			case "show/0":
 				output = Show ();
@@ -118,19 +120,18 @@ namespace FourBlocks.Example
 			default:
 				return "unknown command: " + line.Trim () + Environment.NewLine;
 			}
-			if (n == null && (words [0] == "tap" || words [0] == "down" || words [0] == "move" || words [0] == "drag"))
-				return "unknown command: " + line.Trim () + Environment.NewLine;
 			if (Application.quitRequested && !Stopped)
 				Quit ();
 			return output + Log ();
 		}
 
+		/// <summary>The command's numbers; null when one is not a number.</summary>
 		static int[] Numbers (string[] words)
 		{
 			int[] numbers = new int[words.Length - 1];
 			for (int i = 1; i < words.Length; i++) {
 				if (!int.TryParse (words [i], out numbers [i - 1]))
-					return words [0] == "tap" || words [0] == "down" || words [0] == "move" || words [0] == "drag" ? null : numbers;
+					return null;
 			}
 			return numbers;
 		}

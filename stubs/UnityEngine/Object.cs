@@ -418,11 +418,7 @@ namespace UnityEngine
 		public Quaternion localRotation = Quaternion.identity;
 		public Vector3 localScale = Vector3.one;
 
-		public Transform parent { get { return m_Parent; } set { SetParent(value); } }
-
-		public int childCount { get { return children.Count; } }
-
-		public Transform GetChild(int index) { return children[index]; }
+		public Transform parent { get { return m_Parent; } }
 
 		public void SetParent(Transform parent) { SetParent(parent, true); }
 

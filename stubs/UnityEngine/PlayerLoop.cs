@@ -346,8 +346,6 @@ namespace UnityEngine
 			return Values.TryGetValue(key, out v) ? v : defaultValue;
 		}
 
-		public static int GetInt(string key) { return GetInt(key, 0); }
-
 		public static void SetInt(string key, int value) { Values[key] = value; }
 
 		public static void Save()
@@ -369,7 +367,6 @@ namespace UnityEngine
 		static List<string> lines = new List<string>();
 
 		public static void Log(object message) { Write("log: " + message); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Write("warning: " + message); }
 		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Write("error: " + message); }

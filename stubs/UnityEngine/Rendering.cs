@@ -11,7 +11,6 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		public bool orthographic = true;
 		public float orthographicSize = 5f;
 
 		/// <summary>The first enabled camera tagged MainCamera.</summary>
@@ -89,7 +88,6 @@ namespace UnityEngine
 		public void SetColor(string name, Color value) { values[name] = value; }
 		public void SetFloat(string name, float value) { values[name] = value; }
 		public void SetVector(string name, Vector4 value) { values[name] = value; }
-		public Vector4 GetVector(string name) { object v; return values.TryGetValue(name, out v) ? (Vector4)v : new Vector4(); }
 	}
 
 	public class Renderer : Component
