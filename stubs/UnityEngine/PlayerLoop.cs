@@ -22,7 +22,7 @@ namespace UnityEngine
 		internal static List<Coroutine> coroutines = new List<Coroutine>();
 		internal static List<Object> toDestroy = new List<Object>();
 		static List<Timer> timers = new List<Timer>();
-		static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+		static Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 		static bool inFrame, atEndOfFrame;
 
 		class Timer
@@ -95,9 +95,8 @@ namespace UnityEngine
 
 		internal static MethodInfo FindMethod(Type type, string name)
 		{
-			string key = type.FullName + ":" + name;
 			MethodInfo found;
-			if (methods.TryGetValue(key, out found))
+			if (methods.TryGetValue((type, name), out found))
 				return found;
 			for (Type t = type; t != null && found == null; t = t.BaseType) {
 				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
@@ -107,7 +106,7 @@ namespace UnityEngine
 					}
 				}
 			}
-			methods[key] = found;
+			methods[(type, name)] = found;
 			return found;
 		}
 
