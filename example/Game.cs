@@ -141,9 +141,9 @@ namespace FourBlocks.Example
 		{
 			if (!paused) {
 				paused = true;
-				PlayerPrefs.Save ();
 				PlayerLoop.Broadcast ("OnApplicationFocus", false);
 				PlayerLoop.Broadcast ("OnApplicationPause", true);
+				PlayerPrefs.Save ();
 			}
 		}
 

@@ -546,10 +546,10 @@ public class GameController : MonoBehaviour
         // hasGamePaused stays true while the menu is shown, which blocks CheckQubeTouch.
         ToggleBoard(false);
         uiController.HidePause();
-        uiController.ShowMainMenuAnimated();
-        HideSpinners();
         isTutorial = false;
         CancelTutorial();
+        uiController.ShowMainMenuAnimated();
+        HideSpinners();
     }
 
     /// <summary>
@@ -593,6 +593,7 @@ public class GameController : MonoBehaviour
         isTutorial = false;
         CancelTutorial();
         CheckTutorialBoard(true);
+        hasGameOver = true;
         ShowMainMenu();
 
     }

@@ -46,6 +46,14 @@ public class GameOverTests
 		Assert.DoesNotContain("GameOver", screen.Panels);
 		Assert.Equal(16 * 4, screen.Count('.'));
 		Assert.Contains("putdown", program.Drop(1, 'v', 0, 0) + program.Drop(1, 'v', 3, 3) + program.Drop(1, 'v', 6, 6) + program.Drop(1, 'v', 0, 6));
+
+		// Sent to the background, then killed: the next launch still knows the game was continued.
+		program.Run("pause");
+		Program killed = Program.Launch(true, program.Data);
+		killed.PlayOn(40);
+		Screen end = killed.Show();
+		Assert.Contains("GameOverButtons", end.Panels);
+		Assert.DoesNotContain("Countdown", end.Panels);
 	}
 
 	[Fact]
@@ -69,7 +77,9 @@ public class GameOverTests
 		Assert.Equal(64 * 4, replayed.Count('.'));
 
 		program.Run("click Pause", "click Home");
-		Assert.Equal(new[] { "MainMenu" }, program.Show().Panels);
+		Screen menu = program.Show();
+		Assert.Equal(new[] { "MainMenu" }, menu.Panels);
+		Assert.DoesNotContain("Pause", menu.Buttons);
 	}
 
 	[Fact]

@@ -154,14 +154,19 @@ sealed class Program : AssemblyLoadContext
 		string output = "";
 		for (int n = 0; n < drops; n++) {
 			Screen screen = Show();
-			int slot = Array.FindIndex(new[] { 0, 1, 2 }, s => screen.Shape(s) != ' ');
-			if (screen.Panels.Contains("GameOver") || slot < 0)
+			if (screen.Panels.Contains("GameOver"))
 				break;
-			bool vertical = screen.Shape(slot) == 'v';
-			int k = Enumerable.Range(0, 64).FirstOrDefault(i => i / 8 < 8 - (vertical ? 1 : 0) && i % 8 < 8 - (vertical ? 0 : 1)
-				&& screen.Square(i / 8, i % 8) == '.' && screen.Square(i / 8 + (vertical ? 1 : 0), i % 8 + (vertical ? 0 : 1)) == '.', -1);
+			int slot = -1, k = -1;
+			for (int s = 0; s < 3 && k < 0; s++) {
+				bool v = screen.Shape(s) == 'v';
+				slot = s;
+				if (screen.Shape(s) != ' ')
+					k = Enumerable.Range(0, 64).FirstOrDefault(i => i / 8 < 8 - (v ? 1 : 0) && i % 8 < 8 - (v ? 0 : 1)
+						&& screen.Square(i / 8, i % 8) == '.' && screen.Square(i / 8 + (v ? 1 : 0), i % 8 + (v ? 0 : 1)) == '.', -1);
+			}
 			if (k < 0)
 				break;
+			bool vertical = screen.Shape(slot) == 'v';
 			output += Drop(slot, vertical ? 'v' : 'h', k / 8, k % 8);
 		}
 		return output;

@@ -46,7 +46,10 @@ public class TutorialTests
 
 		program.Run("click Skip");
 
-		Assert.Equal(new[] { "MainMenu" }, program.Show().Panels);
+		Screen menu = program.Show();
+		Assert.Equal(new[] { "MainMenu" }, menu.Panels);
+		Assert.DoesNotContain("Pause", menu.Buttons);
+		Assert.Equal(new[] { "MainMenu" }, program.Relaunch().Show().Panels);
 	}
 
 	[Fact]
