@@ -52,7 +52,7 @@ public class BuildCircleMesh : MonoBehaviour {
 		}
 		mesh.vertices = vertices;
 		mesh.triangles = triangles;
-		mesh.bounds = new Bounds (Vector3.zero, new Vector3 (radius * 2f, 0.1f, radius * 2f));
+		mesh.bounds = new Bounds (Vector3.zero, new Vector3 (radius * 2f, radius * 2f, 0.1f));
 	}
 
 	void Update () {

@@ -123,7 +123,7 @@ public class BuildFilledCircleMesh : MonoBehaviour {
 			mesh.normals = allNormals;
 		}
 		
-		mesh.bounds = new Bounds(Vector3.zero, new Vector3(radius * 2f, 0.1f, radius * 2f));
+		mesh.bounds = new Bounds(Vector3.zero, new Vector3(radius * 2f, radius * 2f, 0.1f));
 		busy = false;
 		
 	}

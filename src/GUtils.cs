@@ -24,9 +24,9 @@ public class GUtils
     /// <param name="eventSystem">Event system.</param>
     public static void SetDragThreshold(EventSystem eventSystem)
     {
-        if (eventSystem != null)
+        // Screen.dpi can be 0 on some devices; the event system then keeps its own threshold.
+        if (eventSystem != null && Screen.dpi > 0)
         {
-            // Screen.dpi can be 0 on some devices, which gives a threshold of 0.
             eventSystem.pixelDragThreshold = (int)(_dragThresholdCM * Screen.dpi / inchToCm);
         }
     }

@@ -95,6 +95,22 @@ public class ThemesContainer : MonoBehaviour
 	}
 
 	/// <summary>
+	/// IABHandler is kept across scene loads, so the credit handler leaves with this container.
+	/// </summary>
+	private void OnDestroy()
+	{
+		if (IABHandler.Instance != null) 
+		{
+			IABHandler.Instance.onCreditBought -= OnCreditBought;
+		}
+	}
+
+	private void OnCreditBought(int amount)
+	{
+		StartCoroutine ("GiveCreditsAnimationCoroutine", amount);
+	}
+
+	/// <summary>
 	/// Updates the credits text.
 	/// </summary>
 	public void UpdateCredits()	
@@ -115,9 +131,7 @@ public class ThemesContainer : MonoBehaviour
 		UpdateCredits ();
 
 		// setup iap items
-		IABHandler.Instance.onCreditBought += (int amount) => {
-            StartCoroutine ("GiveCreditsAnimationCoroutine", amount);
-		};
+		IABHandler.Instance.onCreditBought += OnCreditBought;
 
         if (IABHandler.Instance.kProductCreditsMeta != null)
 		{

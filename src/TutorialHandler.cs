@@ -320,8 +320,9 @@ public class TutorialHandler : MonoBehaviour
 	}
 
 	public void FinishTutorial() {
-		// Pushing setIndex past every set keeps CanRotate and ShowGoldSquare false afterwards.
-		setIndex = noSteps;
+		// Pushing setIndex past every set keeps CanRotate and ShowGoldSquare false afterwards. The
+		// second lesson counts sets up to 3, so noSteps alone would still be its turning step.
+		setIndex = noSteps + 1;
 	}
 
 	public bool ShowGoldSquare()
@@ -349,6 +350,10 @@ public class TutorialHandler : MonoBehaviour
 		// ever started.
 		if(handAnimId > 0) {
 			LeanTween.cancel(handAnimId);
+		}	
+
+		if(handScaleAnimId > 0) {
+			LeanTween.cancel(handScaleAnimId);
 		}	
 
 		tutorialHand.gameObject.SetActive(false);

@@ -35,6 +35,7 @@ public class ComponentTests
 		Assert.Equal(17, disc.mesh.vertices.Length);
 		Assert.Equal(new[] { 0, 16, 1 }, ((int[])disc.mesh.triangles)[45..48]);
 		Assert.Equal(50f, (float)disc.mesh.vertices[5].x, 3);
+		Assert.Equal(100f, (float)disc.mesh.bounds.size.y, 3);
 		Assert.Equal(30f, (float)arc.endAngle, 3);
 		dynamic rim = arc.mesh.vertices[arc.mesh.vertices.Length - 1];
 		Assert.Equal(25f, (float)rim.x, 3);

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Xunit;
 
 public class TutorialTests
@@ -43,8 +44,18 @@ public class TutorialTests
 	public void SkipReturnsToTheMainMenu()
 	{
 		Program program = Tutorial();
+		program.Drop(1, 'h', 3, 3);
+		program.Drop(2, 'h', 4, 3);
+		program.Drop(0, 'h', 3, 3);
+		program.Drop(1, 'v', 4, 3);
 
+		// Skipped at the turning step, where the hand pulses: the hidden hand stays still.
 		program.Run("click Skip");
+		dynamic handler = program.Static("UnityEngine.Object", "FindObjectOfType", program.Type("TutorialHandler"));
+		dynamic hand = ((object)handler).GetType().GetField("tutorialHand", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(handler);
+		float scale = hand.transform.localScale.x;
+		program.Run("wait 0.3");
+		Assert.Equal(scale, (float)hand.transform.localScale.x);
 
 		Screen menu = program.Show();
 		Assert.Equal(new[] { "MainMenu" }, menu.Panels);
