@@ -164,10 +164,10 @@ public class DataManager
 		playerData.UnlockedThemes[0] = true;
 		playerData.UnlockedThemes[1] = true;
 
-		playerData.PlayerBoard = new PlayerSquare[8, 8];
-		for (int i = 0; i < 8; i++)
+		playerData.PlayerBoard = new PlayerSquare[GameController.NO_SQUARES, GameController.NO_SQUARES];
+		for (int i = 0; i < GameController.NO_SQUARES; i++)
 		{
-			for (int j = 0; j < 8; j++)
+			for (int j = 0; j < GameController.NO_SQUARES; j++)
 			{
 				PlayerBoard[i, j] = new PlayerSquare();
 				// Minus one marks an empty cell, matching the field default in PlayerSquare.
@@ -177,7 +177,7 @@ public class DataManager
 		}
 
 		// Three shape slots, left null until the game fills them.
-		playerData.CurrentResultShapes = new ResultShape[3];
+		playerData.CurrentResultShapes = new ResultShape[GameLogic.patternsCount];
 	}
 
 	public void PlayLevel()

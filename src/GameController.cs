@@ -414,7 +414,7 @@ public class GameController : MonoBehaviour
                     spawnedSquares[i, j].gameObject.SetActive(true);
                     // Starting from scale (0,0,1) lets the tween grow the square into view.
                     spawnedSquares[i, j].gameObject.transform.localScale = Vector3.forward;
-                    symbol.DrawingLayer = 0;
+                    symbol.DrawingLayer = TutorialHandler.LAYER_DEFAULT_PIECE;
                     LeanTween.scale(spawnedSquares[i, j].gameObject, scaleBoardItems, 0.2f);
                     continue;
                 }
@@ -1041,7 +1041,7 @@ public class GameController : MonoBehaviour
         resultsLogicShapes[i] = logicShape;
     }
 
-    private ResultShape[] resultsLogicShapes = new ResultShape[3];
+    private ResultShape[] resultsLogicShapes = new ResultShape[GameLogic.patternsCount];
     public void ClearTutorialItems()
     {
         foreach (ArrayList items in tutorialHandler.SpawnedResultItems)
@@ -1223,9 +1223,9 @@ public class GameController : MonoBehaviour
                         }
 
                         symbol.Color = color;
-                        if (ressymbol.DrawingLayer != 0)
+                        if (ressymbol.DrawingLayer != TutorialHandler.LAYER_DEFAULT_PIECE)
                         {
-                            ressymbol.DrawingLayer = 0;
+                            ressymbol.DrawingLayer = TutorialHandler.LAYER_DEFAULT_PIECE;
                         }
                         ressymbol.transform.SetParent(null);
                         squaresPool.FastDespawn(ressymbol.gameObject, 0);
@@ -1768,11 +1768,11 @@ public class GameController : MonoBehaviour
         var targetPos = newSymbol.transform.position;
         // The copy falls 9 units while turning 30°, which takes it off the board area.
         targetPos.y -= 9;
-        // In the tutorial the copy is drawn on layer 4 so it stays visible above the tutorial
-        // overlay. The layer goes back to 0 before the copy returns to the pool.
-        if (isTutorial && newSymbol.DrawingLayer != 4)
+        // In the tutorial the copy is drawn on the moving piece's layer so it stays visible above
+        // the tutorial overlay. The layer goes back to the default before the copy returns to the pool.
+        if (isTutorial && newSymbol.DrawingLayer != TutorialHandler.LAYER_MOVING_PIECE)
         {
-            newSymbol.DrawingLayer = 4;
+            newSymbol.DrawingLayer = TutorialHandler.LAYER_MOVING_PIECE;
         }
         Vector3 targetScale = new Vector3(scaleBoardItems.x * 1.1f, scaleBoardItems.y * 1.1f, scaleBoardItems.z);
 
@@ -1786,9 +1786,9 @@ public class GameController : MonoBehaviour
             LeanTween.scale(newSymbol.gameObject, Vector3.forward, 0.3f).setOnComplete(() =>
             {
                 squaresPool.FastDespawn(newSymbol.gameObject, 0);
-                if (newSymbol.DrawingLayer != 0)
+                if (newSymbol.DrawingLayer != TutorialHandler.LAYER_DEFAULT_PIECE)
                 {
-                    newSymbol.DrawingLayer = 0;
+                    newSymbol.DrawingLayer = TutorialHandler.LAYER_DEFAULT_PIECE;
                 }
             });
         }
@@ -1800,9 +1800,9 @@ public class GameController : MonoBehaviour
                 {
                     LeanTween.move(newSymbol.gameObject, targetPos, 1.2f).setOnComplete(() =>
                     {
-                        if (newSymbol.DrawingLayer != 0)
+                        if (newSymbol.DrawingLayer != TutorialHandler.LAYER_DEFAULT_PIECE)
                         {
-                            newSymbol.DrawingLayer = 0;
+                            newSymbol.DrawingLayer = TutorialHandler.LAYER_DEFAULT_PIECE;
                         }
                         squaresPool.FastDespawn(newSymbol.gameObject, 0);
                     });

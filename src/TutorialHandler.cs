@@ -110,7 +110,7 @@ public class TutorialHandler : MonoBehaviour
 		TutorialItem item = new TutorialItem();
 
 		item.boardCoords = new Vector4(3,3,5,5);
-		item.shapes = new ResultShape[3];
+		item.shapes = new ResultShape[GameLogic.patternsCount];
 		item.shapes[1] = new ResultShape(new ResultItem[]{new ResultItem(0), new ResultItem(0)}, 1);
 		item.shapes[2] = new ResultShape(new ResultItem[]{new ResultItem(0), new ResultItem(0)}, 1);
 		item.targetCoords = new Vector2[][]{null, new Vector2[]{new Vector2(3, 3), new Vector2(3, 4)}, new Vector2[]{new Vector2(4, 3), new Vector2(4, 4)}};
@@ -122,7 +122,7 @@ public class TutorialHandler : MonoBehaviour
 		item = new TutorialItem();
 
 		item.boardCoords = new Vector4(3,3,6,5);
-		item.shapes = new ResultShape[3];
+		item.shapes = new ResultShape[GameLogic.patternsCount];
 		item.shapes[0] = new ResultShape(new ResultItem[]{new ResultItem(1), new ResultItem(1)}, 1);
 		item.shapes[1] = new ResultShape(new ResultItem[]{new ResultItem(0), new ResultItem(1)}, 0);
 		item.shapes[2] = new ResultShape(new ResultItem[]{new ResultItem(2), new ResultItem(1)}, 1);
@@ -136,7 +136,7 @@ public class TutorialHandler : MonoBehaviour
 		item = new TutorialItem();
 
 		item.boardCoords = new Vector4(3,2,5,5);
-		item.shapes = new ResultShape[3];
+		item.shapes = new ResultShape[GameLogic.patternsCount];
 		item.shapes[0] = new ResultShape(new ResultItem[]{new ResultItem(4)}, 2);
 		item.shapes[1] = new ResultShape(new ResultItem[]{new ResultItem(0), new ResultItem(1)}, 0);
 		item.targetCoords = new Vector2[][]{new Vector2[]{new Vector2(4, 3)}, new Vector2[] {new Vector2(4, 3), new Vector2(4, 4)}, null};
@@ -480,9 +480,9 @@ public class TutorialHandler : MonoBehaviour
 		symbol.IconObject.transform.rotation = Quaternion.identity;
 
 		symbol.DrawingLayer = LAYER_MOVING_PIECE_SAMPLE;
-		// Colour index 4 marks a removal piece. It is drawn in the empty colour with the remove
-		// icon instead of a pattern colour.
-		if(symbol.ColorIndex == 4) {
+		// The clear item's colour index marks a removal piece. It is drawn in the empty colour with
+		// the remove icon instead of a pattern colour.
+		if(symbol.ColorIndex == GameController.CLEAR_ITEM_COLOR_INDEX) {
 
 			Color symbolColor = emptyColor;
 			symbolColor.a = 0.4f;
