@@ -312,14 +312,9 @@ public class DataManager
 
 	public void SubmitToLeaderBoad()
 	{
-		int completedCount = 0;
-		float lastDt = 0;
-		float avgDt = 0;
-
 		if (LeaderBoardHandler.Instance.IsLoggedIn)
 		{
-			float score = playerData.TopScore;
-			LeaderBoardHandler.Instance.ReportScore(score);
+			LeaderBoardHandler.Instance.ReportScore(playerData.TopScore);
 		}
 
 
@@ -329,8 +324,7 @@ public class DataManager
 	{
 		TimeSpan span = DateTime.UtcNow - new DateTime(1970, 1, 1);
 		// Seconds since the Unix epoch, cast to int, which overflows after early 2038.
-		int utcNow = (int)span.TotalSeconds;
-		return utcNow;
+		return (int)span.TotalSeconds;
 	}
 
 	public static bool HasRateFlag()

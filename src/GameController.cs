@@ -922,7 +922,6 @@ public class GameController : MonoBehaviour
         ResultShape logicShape = null;
         if (resultShape != null)
         {
-            tPattern = new Vector3[resultShape.Items.Length];
             tPattern = gameLogic.GetPattern(out patternIndex, resultShape.Index);
             logicShape = resultShape;
         }
@@ -1190,7 +1189,6 @@ public class GameController : MonoBehaviour
                 // move all items to the board and change their color after the move
                 for (var i = 0; i < correctItems.Count; i++)
                 {
-                    bool isToRemove = false;
                     // This counts the move tweens still running. Only the last completion runs
                     // CheckRemoveSquares and GenerateNewSet, and it runs them once, after every
                     // square has its final colour.
