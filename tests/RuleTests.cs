@@ -1,6 +1,6 @@
 using Xunit;
 
-/// <summary>The rules that the jobs rest on.</summary>
+/// <summary>The game rules that play rests on.</summary>
 public class RuleTests
 {
 	[Fact]
