@@ -373,6 +373,8 @@ public class TutorialHandler : MonoBehaviour
 		tutorialOverlay.gameObject.SetActive(false);
 
 		closeTutButton.gameObject.SetActive(false);
+
+		tapText.gameObject.SetActive(false);
 	}
 
 	public void ShowMoveAnimation() {

@@ -60,6 +60,7 @@ public class TutorialTests
 		Screen menu = program.Show();
 		Assert.Equal(new[] { "MainMenu" }, menu.Panels);
 		Assert.DoesNotContain("Pause", menu.Buttons);
+		Assert.DoesNotContain("TapText", menu.Texts.Keys);
 		Assert.Equal(new[] { "MainMenu" }, program.Relaunch().Show().Panels);
 	}
 
